@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+[assembly: Service(typeof(enova365.DalviVio.UI.Api.IDalviVio), typeof(enova365.DalviVio.UI.Api.DalviVio), ServiceScope.Session, Published = true)]
 namespace enova365.DalviVio.UI.Api
 {
     public partial class DalviVio : IDalviVio

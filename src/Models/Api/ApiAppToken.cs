@@ -1,5 +1,4 @@
 using Soneta.Business.App;
-using Soneta.Business.Db.BusinessModule;
 
 namespace enova365.DalviVio.UI.Models.Api
 {

@@ -1,5 +1,4 @@
 using Soneta.Towary;
-using Soneta.Towary.TowaryModule;
 
 namespace enova365.DalviVio.UI.Models.Api
 {

@@ -1,7 +1,5 @@
 using Soneta.Business;
-using Soneta.Business.Db.BusinessModule;
 using Soneta.Towary;
-using Soneta.Towary.TowaryModule;
 using System;
 using System.Collections.Generic;
 using System.Linq;

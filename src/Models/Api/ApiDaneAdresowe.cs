@@ -1,6 +1,5 @@
 using Soneta.Core;
 using Soneta.Handel.Naglowek.DaneNaglowka;
-using Soneta.Handel.Zasoby;
 using System.Text.Json.Serialization;
 
 namespace enova365.DalviVio.UI.Models.Api

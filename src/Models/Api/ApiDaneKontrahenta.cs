@@ -1,6 +1,4 @@
 using Soneta.Core;
-using Soneta.Core.CoreModule;
-using Soneta.Handel.Rezerwacje;
 using System.Text.Json.Serialization;
 
 namespace enova365.DalviVio.UI.Models.Api

@@ -1,6 +1,5 @@
 using Soneta.Handel;
 using Soneta.Towary;
-using Soneta.Towary.TowaryModule;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
@@ -8,9 +7,7 @@ using Soneta.Tools;
 using Newtonsoft.Json.Linq;
 using enova365.DalviVio.UI.Models.Enova;
 using enova365.DalviVio.UI.Models.Tools;
-using Soneta.Handel.UI;
 using Soneta.Kasa;
-using Soneta.Kasa.UI;
 
 namespace enova365.DalviVio.UI.Models.Api
 { 

@@ -1,5 +1,4 @@
 using Soneta.Towary;
-using Soneta.Towary.TowaryModule;
 using System;
 using System.Collections.Generic;
 using System.Security.Principal;

@@ -1,6 +1,5 @@
 using Soneta.Business;
 using Soneta.Business.Db;
-using Soneta.Business.Db.BusinessModule;
 using Soneta.Towary;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,7 @@
 using Soneta.Business;
-using Soneta.Business.Db.BusinessModule;
-using Soneta.CRM.Towar;
 using Soneta.Handel;
-using Soneta.Koszty;
 using Soneta.Magazyny;
 using Soneta.Towary;
-using Soneta.Towary.TowaryModule;
 using System;
 using System.Collections.Generic;
 

@@ -365,8 +365,8 @@ public class ApiKontrahent : IApiHaveFeatures
                 countError++;
             }
         }
-        var result = new OperationStatus(true, message: $"Zakończono dodawanie/aktualizację kontrahentów. Razem/Dodano/Zaktualizowano/Błędy: {countAll}/{countInsert}/{countUpdate}/{countError}." + msg,
-            ids: ids);
+        var result = new OperationStatus(true, msg: $"Zakończono dodawanie/aktualizację kontrahentów. Razem/Dodano/Zaktualizowano/Błędy: {countAll}/{countInsert}/{countUpdate}/{countError}." + msg,
+            insertedIds: ids);
         return result;
     }
 

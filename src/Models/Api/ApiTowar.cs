@@ -1,6 +1,5 @@
 using enova365.DalviVio.UI.Models.Tools;
 using Soneta.Towary;
-using Soneta.Towary.TowaryModule;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -245,7 +245,7 @@ namespace enova365.DalviVio.UI.Models.Body
         public static List<ApiDokumentHandlowy> GetDokHandlowe(Soneta.Business.Session session, List<ApiParameter> parameters, out int count)
         {
             var hm = HandelModule.GetInstance(session);
-            var cond = parameters.GetConditon(getCondPropertyName);
+            var cond = ToolsModel.GetConditon(parameters, getCondPropertyName);
             bool validCustomConditions = addCustomConditions(session, parameters, ref cond);
             if (!validCustomConditions)
             {
@@ -254,7 +254,7 @@ namespace enova365.DalviVio.UI.Models.Body
             }
 
             var sortedKeys = hm.DokHandlowe.NumerWgNumeruDokumentu[cond];
-            var sortedKeysWithClear = sortedKeys.GetWithClearParameters(parameters, getCondPropertyName);
+            var sortedKeysWithClear = ToolsModel.GetWithClearParameters(sortedKeys, parameters, getCondPropertyName);
 
             var sortedKeysWithSort = sortedKeysWithClear
                 .OrderByDescending(d => d.Data)
@@ -263,7 +263,7 @@ namespace enova365.DalviVio.UI.Models.Body
             // of the returned page.
             count = sortedKeysWithSort.Count();
 
-            var sortedKeysWithSkipTake = sortedKeysWithSort.GetWithExtraParameters(parameters, getCondPropertyName);
+            var sortedKeysWithSkipTake = ToolsModel.GetWithExtraParameters(sortedKeysWithSort, parameters, getCondPropertyName);
 
             var apiEntities = new List<ApiDokumentHandlowy>();
             foreach (var dokument in sortedKeysWithSkipTake)
@@ -596,7 +596,7 @@ namespace enova365.DalviVio.UI.Models.Body
         /// </summary>
         public static OperationStatus DeleteDokHandlowe(Soneta.Business.Session session, int[] ids)
         {
-            ids.ValidateBodyDelete();
+            ToolsModel.ValidateBodyDelete(ids);
             int dokCountAll = ids.Length;
             int dokCountDel = 0;
             int dokCountErr = 0;
@@ -993,7 +993,7 @@ namespace enova365.DalviVio.UI.Models.Body
             }
         }
 
-        private static void setPozycja(ApiDokumentHandlowy body, ApiPozycjaDokHandlowego bodyPozycja, HandelModule hm, DokumentHandlowy dokument)
+        internal static PozycjaDokHandlowego setPozycja(ApiDokumentHandlowy body, ApiPozycjaDokHandlowego bodyPozycja, HandelModule hm, DokumentHandlowy dokument)
         {
             PozycjaDokHandlowego pozycja = null;
             // The product is resolved before the body line is null-checked, since it is needed
@@ -1051,6 +1051,7 @@ namespace enova365.DalviVio.UI.Models.Body
             }
 
             ApiFeatureValue.SetValues(pozycja, bodyPozycja);
+            return pozycja;
         }
 
         private static void removeDeletedPozycje(ApiDokumentHandlowy body, DokumentHandlowy dokument, bool isUpdateDokument)
