@@ -92,7 +92,7 @@ namespace enova365.DalviVio.UI.Models.Api
 
             if (template is null)
             {
-                throw new ExceptionWithoutStack($"Nie znaleziono szablonu o ID '{body.id}'.");
+                throw new ExceptionWithoutStack($"Nie znaleziono szablonu o ID '{body.template_id}'.");
             }
 
             id = body.id;
