@@ -57,7 +57,7 @@ namespace enova365.DalviVio.UI.Models.Api
             }
             if (propertyName.StartsWith("DefDokHandlowych.features."))
             {
-                string propName = propertyName.Replace("features.", "");
+                string propName = propertyName.Replace("DefDokHandlowych.features.", "");
                 return "Features." + propName;
             }
             return null;

@@ -52,7 +52,7 @@ namespace enova365.DalviVio.UI.Models.Api
                 return "Nazwa";
             if (propertyName.StartsWith("DefinicjeCen.features."))
             {
-                string propName = propertyName.Replace("features.", "");
+                string propName = propertyName.Replace("DefinicjeCen.features.", "");
                 return "Features." + propName;
             }
             return null;

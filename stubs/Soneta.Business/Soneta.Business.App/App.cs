@@ -67,7 +67,7 @@ namespace Soneta.Business.App
 
         internal int NextTemporaryID() => --_temporaryID;
 
-        internal int NextID(string table) => RowsOf(table).Select(r => r.ID).DefaultIfEmpty(0).Max() + 1;
+        internal int NextID(string table) => RowsOf(table).Select(r => r.ID).Where(id => id > 0).DefaultIfEmpty(0).Max() + 1;
 
         /// <summary>Checks the operator and password.</summary>
         public Login Login(bool windowsAuthentication, string user, string password)
