@@ -90,7 +90,7 @@ namespace enova365.DalviVio.UI.Models.Body
             this.magazyn_do_nazwa = dokument.MagazynDo?.Nazwa;
             this.kontrahent = new ApiKontrahent(dokument.Kontrahent, parameters);
             this.dane_kontrahenta = new ApiDaneKontrahenta(dokument.DaneKontrahenta);
-            this.odbiorca = new ApiKontrahent(dokument.Kontrahent, parameters);
+            this.odbiorca = new ApiKontrahent(dokument.Odbiorca, parameters);
             this.dane_odbiorcy = new ApiDaneKontrahenta(dokument.DaneOdbiorcy);
             this.data = dokument.Data.ToString("yyyy-MM-dd");
             this.data_operacji = dokument.DataOperacji.ToString("yyyy-MM-dd");
@@ -121,9 +121,8 @@ namespace enova365.DalviVio.UI.Models.Body
             // same scale is used when it is written back.
             this.rabat = (decimal)dokument.Rabat * 100;
             this.kwota_rabatu = dokument.KwotaRabatu.Value;
-            // Only the first payment's ID is returned, and it is the payment's own ID, not a
-            // payment method ID.
-            this.sposob_zaplaty_id = dokument.Platnosci?.Cast<Platnosc>().FirstOrDefault()?.ID;
+            // Only the first payment's method ID is returned, as the insert reads it.
+            this.sposob_zaplaty_id = dokument.Platnosci?.Cast<Platnosc>().FirstOrDefault()?.SposobZaplaty?.ID;
             this.stan = (int)dokument.Stan;
 
             this.korekta = dokument.Korekta;
@@ -960,12 +959,12 @@ namespace enova365.DalviVio.UI.Models.Body
                 }
 
                 // The subject kind follows the country: an EU country gives a community subject,
-                // any other known country a domestic one; an unknown code leaves it as it is.
+                // any other known country a foreign one; an unknown code leaves it as it is.
                 var krajKontrahenta = KontrahenciTools.GetEnovaKrajKontrahenta(daneKontrahenta.Session, bodyDaneKontrahenta.adres?.kod_kraju);
                 if (krajKontrahenta != null)
                 {
                     var dkRodzajPodmiotu = daneKontrahenta.RodzajPodmiotu;
-                    var kszRodzajPodmiotu = krajKontrahenta.UE ? RodzajPodmiotu.Wspolnotowy : RodzajPodmiotu.Krajowy;
+                    var kszRodzajPodmiotu = krajKontrahenta.UE ? RodzajPodmiotu.Wspolnotowy : RodzajPodmiotu.Zagraniczny;
                     if (dkRodzajPodmiotu != kszRodzajPodmiotu)
                     {
                         daneKontrahenta.RodzajPodmiotu = kszRodzajPodmiotu;

@@ -44,6 +44,7 @@ namespace Soneta.Business.App
             StorageFolder = Path.Combine(Path.GetTempPath(), "enova365.DalviVio.Host", name);
             using var session = new Login(this, null).CreateSession(false, false);
             BusinessModule.GetInstance(session).Operators.AddRow(new Operator { Name = "Administrator", Nazwa = "Administrator", Kod = "ADM", Password = "" });
+            Soneta.CRM.CRMModule.GetInstance(session).Kontrahenci.AddRow(new Soneta.CRM.Kontrahent { Kod = Soneta.CRM.Kontrahent.KodIncydentalny, Nazwa = "Incydentalny" });
             session.Save();
         }
 
@@ -67,7 +68,7 @@ namespace Soneta.Business.App
 
         internal int NextTemporaryID() => --_temporaryID;
 
-        internal int NextID(string table) => RowsOf(table).Select(r => r.ID).DefaultIfEmpty(0).Max() + 1;
+        internal int NextID(string table) => RowsOf(table).Select(r => r.ID).Where(id => id > 0).DefaultIfEmpty(0).Max() + 1;
 
         /// <summary>Checks the operator and password.</summary>
         public Login Login(bool windowsAuthentication, string user, string password)

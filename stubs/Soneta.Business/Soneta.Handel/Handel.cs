@@ -149,6 +149,13 @@ namespace Soneta.Handel
 
         public WydrukDokumentu Wydruk => new WydrukDokumentu(this);
 
+        /// <summary>The document's lines go with it.</summary>
+        public override void Delete()
+        {
+            foreach (var pozycja in Pozycje.ToList()) pozycja.Delete();
+            base.Delete();
+        }
+
         /// <summary>A new document gets a number from its definition's symbol.</summary>
         protected internal override void OnSave()
         {
