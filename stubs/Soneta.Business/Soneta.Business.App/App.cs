@@ -44,6 +44,7 @@ namespace Soneta.Business.App
             StorageFolder = Path.Combine(Path.GetTempPath(), "enova365.DalviVio.Host", name);
             using var session = new Login(this, null).CreateSession(false, false);
             BusinessModule.GetInstance(session).Operators.AddRow(new Operator { Name = "Administrator", Nazwa = "Administrator", Kod = "ADM", Password = "" });
+            Soneta.CRM.CRMModule.GetInstance(session).Kontrahenci.AddRow(new Soneta.CRM.Kontrahent { Kod = Soneta.CRM.Kontrahent.KodIncydentalny, Nazwa = "Incydentalny" });
             session.Save();
         }
 
