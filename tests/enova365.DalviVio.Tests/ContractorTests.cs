@@ -73,7 +73,7 @@ namespace enova365.DalviVio.Tests
             Assert.Equal(("Prosta", "00-950", "Warszawa", "mazowieckie"), (found.adres.ulica, found.adres.kod_pocztowy, found.adres.miejscowosc, found.adres.wojewodztwo));
             Assert.Null(found.id);
             Assert.Null(Assert.Single(miss.list).nazwa);
-            Assert.Equal(new[] { "A" }, CRMModule.GetInstance(session).Kontrahenci.Select(k => k.Kod));
+            Assert.Equal(new[] { "!INCYDENTALNY", "A" }, CRMModule.GetInstance(session).Kontrahenci.Select(k => k.Kod));
         }
 
         [Fact]
@@ -122,7 +122,7 @@ namespace enova365.DalviVio.Tests
                 (added.AdresDoKorespondencji.Ulica, added.AdresDoKorespondencji.Miejscowosc, added.AdresDoKorespondencji.Poczta, added.AdresDoKorespondencji.Wojewodztwo));
             Assert.Equal(("A2", "Alfa 2", "1111111111", RodzajPodmiotu.Zagraniczny, StatusPodmiotu.Firma), (byId.Kod, byId.Nazwa, byId.NIP, byId.RodzajPodmiotu, byId.StatusPodmiotu));
             Assert.Equal(("B2", "Beta 2", true), (byGuid.Kod, byGuid.Nazwa, byGuid.Blokada));
-            Assert.Equal(3, cm.Kontrahenci.Count());
+            Assert.Equal(4, cm.Kontrahenci.Count());
         }
 
         [Fact]
@@ -144,7 +144,7 @@ namespace enova365.DalviVio.Tests
             Assert.Equal(3, lines.Length);
             Assert.Contains("'nieznane'", lines[2]);
             var cm = CRMModule.GetInstance(session);
-            Assert.Equal(new[] { "OK", "R" }, cm.Kontrahenci.WgKodu.Select(k => k.Kod));
+            Assert.Equal(new[] { "!INCYDENTALNY", "OK", "R" }, cm.Kontrahenci.WgKodu.Select(k => k.Kod));
             var r = cm.Kontrahenci.WgKodu["R"];
             Assert.Equal(("Rejestr Sp. z o.o.", "5260250995", "biuro@rejestr.pl", "Prosta 5", Wojewodztwa.mazowieckie), (r.Nazwa, r.NIP, r.EMAIL, r.Adres.Linia1, r.Adres.Wojewodztwo));
             Assert.Equal(new[] { r.ID, cm.Kontrahenci.WgKodu["OK"].ID }, status.InsertedIds);
