@@ -190,6 +190,21 @@ namespace enova365.DalviVio.Tests
         }
 
         [Fact]
+        public void InsertUpdateKontrahenci_ConvertsAWholeJsonNumberForARealFeature()
+        {
+            using var session = TestHost.NewSession();
+            var k = AddKontrahent(session, "K", "Kontrahent");
+            AddFeature(session, "Kontrahenci", "Waga", FeatureTypeNumber.REAL);
+            AddFeature(session, "Kontrahenci", "Cena", FeatureTypeNumber.REAL);
+
+            var status = TestHost.Service(session).Call<OperationStatus>("InsertUpdateKontrahenci", TestHost.Body(new[] { new { id = k.ID, kod = "K", nazwa = "Kontrahent",
+                features = new object[] { new { name = "Waga", value = 2, should_set = true }, new { name = "Cena", value = 2.5, should_set = true } } } }));
+
+            Assert.EndsWith("1/0/1/0.", status.Msg);
+            Assert.Equal((2m, 2.5m), (k.Features["Waga"], k.Features["Cena"]));
+        }
+
+        [Fact]
         public void GetKontaktyOsoby_ListsTheContractorsPersonsBySurname()
         {
             using var session = TestHost.NewSession();
@@ -204,6 +219,22 @@ namespace enova365.DalviVio.Tests
 
             Assert.Equal(new[] { "Adamska", "Zięba" }, result.Select(o => o.nazwisko));
             Assert.Equal(("Ewa", "ewa@alfa.pl", a.ID), (result[0].imie, result[0].email, result[0].kontrahent_id.Value));
+        }
+
+        [Fact]
+        public void GetKontaktyOsoby_FiltersByContractorBeforePaging()
+        {
+            using var session = TestHost.NewSession();
+            var cm = CRMModule.GetInstance(session);
+            var a = AddKontrahent(session, "A", "Alfa");
+            var b = AddKontrahent(session, "B", "Beta");
+            session.Add(cm.KontaktyOsoby, new KontaktOsoba { Kontrahent = a, Imie = "Jan", Nazwisko = "Adamski" });
+            session.Add(cm.KontaktyOsoby, new KontaktOsoba { Kontrahent = b, Imie = "Olga", Nazwisko = "Bąk" });
+            session.Add(cm.KontaktyOsoby, new KontaktOsoba { Kontrahent = b, Imie = "Ewa", Nazwisko = "Cichy" });
+
+            var result = TestHost.Service(session).Call<List<ApiKontaktOsoba>>("GetKontaktyOsoby", TestHost.Body(new[] { P("kontrahent_id", "=", b.ID), P("skip", value: 1), P("take", value: 1) }));
+
+            Assert.Equal("Cichy", Assert.Single(result).nazwisko);
         }
 
         [Fact]

@@ -331,7 +331,8 @@ public class DocumentTests
     {
         var db = new Db();
         var a = db.Doc();
-        var approved = db.Doc(approved: true);
+        var approved = db.Doc(db.ZO, approved: true);
+        db.S.Add(db.Hm.RelacjeHandlowe, new RelacjaHandlowa.Kopiowania(db.ZO.RelacjaKopiowaniaDefinicja, approved, a));
 
         var status = db.Call("DeleteDokHandlowe", new[] { a.ID, approved.ID, 999 });
 
@@ -339,6 +340,7 @@ public class DocumentTests
         Assert.Contains($"ID '{approved.ID}' został znaleziony, ale jest zatwierdzony", status.Msg);
         Assert.Contains("Dokument o ID '999' nie został znaleziony.", status.Msg);
         Assert.Equal(new[] { approved }, db.Hm.DokHandlowe);
+        Assert.Empty(TestHost.Service(db.S).Call<ApiDokumentHandlowy>("GetDokumentHandlowy", approved.ID.ToString()).podrzedne);
     }
 
     [Fact]

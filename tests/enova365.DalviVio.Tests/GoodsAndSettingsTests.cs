@@ -180,6 +180,25 @@ namespace enova365.DalviVio.Tests
             Assert.Equal(new[] { "Detal/Narzedzia 7.5", "Hurt/Narzedzia 10" }, result.Select(c => Invariant($"{c.grupa}/{c.grupa_towarowa} {c.rabat:0.##}")));
         }
 
+        [Fact]
+        public void GetCenyGrupowe_AndGetDictionaryItems_GiveFeaturesWithFeatures()
+        {
+            using var session = TestHost.NewSession();
+            var bm = session.GetBusiness();
+            session.Add(bm.FeatureDefs, new FeatureDefinition { Name = "opis", TableName = "CenyGrupowe" });
+            session.Add(bm.FeatureDefs, new FeatureDefinition { Name = "opis", TableName = "Dictionary" });
+            var cena = session.Add(TowaryModule.GetInstance(session).CenyGrupowe, new CenaGrupowa { Grupa = new DictionaryValue("Hurt"), GrupaTowarowa = new DictionaryValue("Chemia") });
+            var item = session.Add(bm.Dictionary, new DictionaryItem { Category = "Kolory", Path = "a", Value = "czerwony" });
+            (cena.Features["opis"], item.Features["opis"]) = ("rabat", "kolor");
+            var service = TestHost.Service(session);
+            var body = TestHost.Body(new[] { new { property = "with_features" } });
+
+            var ceny = service.Call<List<ApiCenaGrupowa>>("GetCenyGrupowe", body);
+            var items = service.Call<List<ApiDictionaryItem>>("GetDictionaryItems", body);
+
+            Assert.Equal(("rabat", "kolor"), (Assert.Single(Assert.Single(ceny).features).value, Assert.Single(Assert.Single(items).features).value));
+        }
+
         private static (TabelaKursowa, Waluta) SeedRates(Session s)
         {
             var wm = WalutyModule.GetInstance(s);

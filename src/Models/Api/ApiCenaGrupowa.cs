@@ -52,7 +52,7 @@ namespace enova365.DalviVio.UI.Models.Api
             List<ApiCenaGrupowa> apiCenaGrupowaList = new List<ApiCenaGrupowa>();
             foreach (CenaGrupowa cenaGrupowa in cenaGrupowaList)
             {
-                apiCenaGrupowaList.Add(new ApiCenaGrupowa(cenaGrupowa));
+                apiCenaGrupowaList.Add(new ApiCenaGrupowa(cenaGrupowa, parameters));
             }
 
             var result = apiCenaGrupowaList

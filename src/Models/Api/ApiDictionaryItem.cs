@@ -61,7 +61,7 @@ namespace enova365.DalviVio.UI.Models.Api
             List<ApiDictionaryItem> apiDictionaryItemList = new List<ApiDictionaryItem>();
             foreach (DictionaryItem dictionaryItem in dictionaryItemList)
             {
-                apiDictionaryItemList.Add(new ApiDictionaryItem(dictionaryItem));
+                apiDictionaryItemList.Add(new ApiDictionaryItem(dictionaryItem, parameters));
             }
 
             var result = apiDictionaryItemList

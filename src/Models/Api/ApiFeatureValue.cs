@@ -221,7 +221,7 @@ public class ApiFeatureValue
         {
             var dblValue = bodyFeatureValue.value is string
                 ? ParseStringToDouble(bodyFeatureValue.value.ToString())
-                : (double)bodyFeatureValue.value;
+                : Convert.ToDouble(bodyFeatureValue.value);
             value = (decimal)dblValue;
         }
         else if (fd.TypeNumber == FeatureTypeNumber.DATE)

@@ -70,10 +70,10 @@ public class ApiKontaktOsoba : IApiHaveFeatures
         var condition = GetConditon(parameters, getCondPropertyName);
         var key = cm.KontaktyOsoby.WgKontrahent[condition];
 
-        var qList = GetWithExtraParameters(key, parameters, getCondPropertyName);
+        // kontrahent_id, before paging
+        var kontaktyKontrahenta = key.Where(i => i.Kontrahent?.ID.ToString() == parameters.Where(p => p.property == "kontrahent_id").First().value.ToString());
 
-        // kontrahent_id
-        qList = qList.Where(i => i.Kontrahent?.ID.ToString() == parameters.Where(p => p.property == "kontrahent_id").First().value.ToString()).ToList();
+        var qList = GetWithExtraParameters(kontaktyKontrahenta, parameters, getCondPropertyName);
 
         List<ApiKontaktOsoba> apiKontaktyOsoby = [];
 

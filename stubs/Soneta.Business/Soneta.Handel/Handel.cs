@@ -149,10 +149,11 @@ namespace Soneta.Handel
 
         public WydrukDokumentu Wydruk => new WydrukDokumentu(this);
 
-        /// <summary>The document's lines go with it.</summary>
+        /// <summary>The document's lines and relations go with it.</summary>
         public override void Delete()
         {
             foreach (var pozycja in Pozycje.ToList()) pozycja.Delete();
+            foreach (var relacja in HandelModule.GetInstance(Session).RelacjeHandlowe.Where(r => r.Nadrzedny == this || r.Podrzedny == this).ToList()) relacja.Delete();
             base.Delete();
         }
 
