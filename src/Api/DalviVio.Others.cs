@@ -193,7 +193,7 @@ namespace enova365.DalviVio.UI.Api
             try
             {
                 ApiBodyInvokeExternalDllAction parameters = JsonConvert.DeserializeObject<ApiBodyInvokeExternalDllAction>(body.body);
-                return ApiService.InvokeExternalDllAction(_session, parameters);
+                return ApiService.InvokeExternalDllAction(_session, _enovaConfig, parameters);
             }
             catch (Exception ex)
             {

@@ -41,6 +41,12 @@ namespace enova365.DalviVio.UI._config
             set { SetValue(prefix + "LogiDirPath", value, AttributeType.String); }
         }
 
+        public string ZewnetrzneDll
+        {
+            get { return GetValue(prefix + "ZewnetrzneDll", string.Empty); }
+            set { SetValue(prefix + "ZewnetrzneDll", value, AttributeType.String); }
+        }
+
         private void SetValue<T>(string name, T value, AttributeType type)
         {
             SetValue(Session, name, value, type);

@@ -115,12 +115,14 @@ public class DocumentTests
         var b = db.Doc(db.FV, "2024-02-10", db.Xyz, db.Abc);
         var c = db.Doc(db.ZO, "2024-03-01", db.Xyz);
         c.Features["Kanal"] = "www";
+        b.MagazynDo = b.Magazyn;
         var service = TestHost.Service(db.S);
         ApiListWithCount<ApiDokumentHandlowy> Get(object parameters) => service.Call<ApiListWithCount<ApiDokumentHandlowy>>("GetDokHandlowe", TestHost.Body(parameters));
 
         var page = Get(new object[] { new { property = "definicja_symbol", relation = "=", value = "FV" }, new { property = "take", value = 1 } });
         var byAddress = Get(new object[] { new { property = "dane_kontrahenta_adres", value = "%Kraków%" }, new { property = "with_positions", value = 0 } });
         var byFeature = Get(new object[] { new { property = "features.Kanal", relation = "=", value = "www" }, new { property = "with_features" } });
+        var byTarget = Get(new[] { new { property = "magazyn_do_nazwa", relation = "=", value = "firma", is_clear_value = true } });
 
         Assert.Equal(2, page.count);
         var one = Assert.Single(page.list);
@@ -128,6 +130,7 @@ public class DocumentTests
         Assert.Equal(new int?[] { c.ID, b.ID }, byAddress.list.Select(d => d.id));
         Assert.All(byAddress.list, d => Assert.Empty(d.pozycje));
         Assert.Equal("www", Assert.Single(Assert.Single(byFeature.list).features).value);
+        Assert.Equal(b.ID, Assert.Single(byTarget.list).id);
     }
 
     [Fact]
@@ -162,9 +165,10 @@ public class DocumentTests
                 ("pozycje", new[] { Line(db.T1, 2, 100, ("rabat", 10), ("pelna_nazwa", "Inny")), Line(db.T2, 1, 50, ("kwota_rabatu", 5), ("pelna_nazwa", "Krzesło dębowe")) })),
             db.Dok(("kontrahent", new { nip = "111-222-33-44", nazwa = "Nowy", kod = "NOWY" })),
             db.Dok(("kontrahent", new { id = db.Xyz.ID }), ("odbiorca", new { id = db.Abc.ID }), ("data_operacji", "2024-05-01")),
-            db.Dok(("kontrahent", new { nazwa = "Jan" })));
+            db.Dok(("kontrahent", new { nazwa = "Jan" })),
+            db.Dok(("id", 999)));
 
-        Assert.Equal(Done + "4/4/0/0.", status.Msg);
+        Assert.Equal(Done + "5/5/0/0.", status.Msg);
         var docs = status.InsertedIds.Select(db.Stored).ToArray();
         var d1 = docs[0];
         Assert.Equal((db.Abc, db.Abc, "EUR", "ZEW/1"), (d1.Kontrahent, d1.Odbiorca, d1.BruttoCy.Symbol, d1.Obcy.Numer));
@@ -363,6 +367,8 @@ public class DocumentTests
         Assert.Equal("Cena na pozycjach dokumentu została przywrócona.", restored.Msg);
         Assert.Equal(("PLN", 245m), (a.BruttoCy.Symbol, a.BruttoCy.Value));
         Assert.Equal("100,00 PLN/0,00 PLN 50,00 PLN/0,00 PLN", Prices());
+        Assert.False(service.Call<OperationStatus>("UpdateDokumentHandlowyWaluta", "{\"id\": 999, \"waluta\": \"EUR\", \"cena_feature_name\": \"CenaPLN\"}").Status);
+        Assert.False(service.Call<OperationStatus>("SetPozycjeDokHanCenaFromFeature", "{\"dokument_id\": 999, \"cena_feature_name\": \"CenaPLN\"}").Status);
     }
 
     [Fact]

@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using enova365.DalviVio.UI._config;
 using enova365.DalviVio.UI.Models.Tools;
 using Newtonsoft.Json;
 using Soneta.Business;
 using Soneta.Business.Db;
+using Soneta.Config;
 using Soneta.Handel;
 using Soneta.Magazyny;
 using Soneta.Towary;
@@ -15,9 +17,11 @@ using Xunit;
 namespace enova365.DalviVio.Tests
 {
     /// <summary>Called by InvokeExternalDllAction from this (loaded) test assembly.</summary>
-    public static class ExternalActions
+    public class ExternalActions
     {
         public static object Razem(int a, string b) => new { Msg = $"{b}: {a + 1}" };
+
+        public object Powtorz(string b) => new { Msg = b + b };
 
         public static object ZmienNazweMagazynu(Session session, int id, string nazwa)
         {
@@ -58,6 +62,7 @@ namespace enova365.DalviVio.Tests
             using var session = TestHost.NewSession();
             var dokument = Dokument(session);
             var service = TestHost.Service(session);
+            var pdfs = Directory.GetFiles(Path.GetTempPath(), "*.pdf");
 
             var aspx = Text(service.Call<string>("GetDokumentHandlowyWydrukBase64", Wydruk(dokument.ID, 0, "handel\\sprzedaz.aspx", false, 0, false, false, "pl-PL")));
             var kopia = Text(service.Call<string>("GetDokumentHandlowyWydrukBase64", Wydruk(dokument.ID, 0, "handel\\sprzedaz.aspx", true, 2, true, false, "pl-PL")));
@@ -72,6 +77,7 @@ namespace enova365.DalviVio.Tests
             Assert.StartsWith("PDF System Sprzedaz.repx en-US", repx);
             Assert.Contains("MyParametryWydruku: Duplikat=True Rabat=False WgCen=True", repx);
             Assert.DoesNotContain("ParametryWydrukuDokumentu", repx);
+            Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "*.pdf").Except(pdfs));
         }
 
         [Fact]
@@ -161,10 +167,11 @@ namespace enova365.DalviVio.Tests
         }
 
         [Fact]
-        public void InvokeExternalDllAction_CallsAStaticMethodWithConvertedArguments_AndGivesItTheSession()
+        public void InvokeExternalDllAction_CallsAMethodOfAListedDllWithConvertedArguments_AndGivesItTheSession()
         {
             using var session = TestHost.NewSession();
             var magazyn = session.Add(MagazynyModule.GetInstance(session).Magazyny, new Magazyn { Symbol = "MG", Nazwa = "Główny" });
+            _configDalviVio.SetValue(session, _configDalviVio.prefix + "ZewnetrzneDll", "enova365.DalviVio.Tests; Brak", AttributeType.String);
             var service = TestHost.Service(session);
             string Invoke(string dll, string serviceName, string method, params object[] args) => service.Call<OperationStatus>("InvokeExternalDllAction",
                 TestHost.Body(new { dllName = dll, serviceName, methodName = method, methodArgs = args })).Msg;
@@ -176,6 +183,9 @@ namespace enova365.DalviVio.Tests
             Assert.Equal($"Magazyn {magazyn.ID} w bazie {session.Database.Name}: Boczny", Invoke(Dll, Service, "ZmienNazweMagazynu",
                 new { name = "session", typeName = "Soneta.Business.Session", value = (object)null }, new { name = "id", typeName = "System.Int32", value = (object)magazyn.ID }, new { name = "nazwa", typeName = "System.String", value = (object)"Boczny" }));
             Assert.Equal("Boczny", magazyn.Nazwa);
+            Assert.Equal("WynikWynik", Invoke(Dll, Service, "Powtorz", b));
+            Assert.Equal("Wywołanie metod DLL o nazwie 'System.Private.CoreLib' nie jest dozwolone w ustawieniach dodatku.",
+                Assert.ThrowsAny<Exception>(() => Invoke("System.Private.CoreLib", "System.Environment", "get_ProcessorCount")).Message);
             Assert.Equal("Nie znaleziono załadowanej DLL o nazwie 'Brak'.", Assert.ThrowsAny<Exception>(() => Invoke("Brak", Service, "Razem", a, b)).Message);
             Assert.Equal($"W załadowanej DLL o nazwie '{Dll}' nie znaleziono serwisu o nazwie 'Brak'.", Assert.ThrowsAny<Exception>(() => Invoke(Dll, "Brak", "Razem", a, b)).Message);
             Assert.Equal($"W serwisie o nazwie '{Service}' nie znaleziono metody o nazwie 'Brak', która przyjmuje parametry o typach 'System.Int32, System.String'.",

@@ -215,7 +215,7 @@ public class ApiKontrahent : IApiHaveFeatures
             kontrahent = cm.Kontrahenci[body.id.Value];
             isUpdate = kontrahent != null;
         }
-        else if (!string.IsNullOrEmpty(body.guid))
+        if (kontrahent == null && !string.IsNullOrEmpty(body.guid))
         {
             // An unparsable guid is treated like a guid that is not found.
             try

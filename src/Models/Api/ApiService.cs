@@ -111,7 +111,7 @@ namespace enova365.DalviVio.UI.Models.Api
         public static string GetPlik(Session session, ApiBodyGetPlik body)
         {
             IStorageProvider storageProvider = session.Login.StorageProvider;
-            var stream = storageProvider.GetStreamReader(body.path);
+            using var stream = storageProvider.GetStreamReader(body.path);
             if (body.asBase64)
             {
                 using (MemoryStream ms = new MemoryStream())
@@ -218,12 +218,14 @@ namespace enova365.DalviVio.UI.Models.Api
             return new OperationStatus(true, $"Zakończono usuwanie załączników. Razem/Usunięto/Błędy: {allCnt}/{okCnt}/{failCnt}.{addition}");
         }
 
-        public static OperationStatus InvokeExternalDllAction(Session session, ApiBodyInvokeExternalDllAction body)
+        public static OperationStatus InvokeExternalDllAction(Session session, Enova.EnovaConfig enovaConfig, ApiBodyInvokeExternalDllAction body)
         {
             if (string.IsNullOrEmpty(body?.dllName) || string.IsNullOrEmpty(body?.serviceName) || string.IsNullOrEmpty(body?.methodName)) throw new ExceptionWithoutStack($"Pola '{nameof(body.dllName)}', '{nameof(body.serviceName)}' i '{nameof(body.methodName)}' są wymagane.");
+            // Only the DLLs listed in the add-on's settings may be called.
+            if (!enovaConfig.ZewnetrzneDll.Split(';', StringSplitOptions.TrimEntries).Contains(body.dllName)) throw new ExceptionWithoutStack($"Wywołanie metod DLL o nazwie '{body.dllName}' nie jest dozwolone w ustawieniach dodatku.");
             var assembly = ToolsModel.GetAssemblyByName(body.dllName) ?? throw new ExceptionWithoutStack($"Nie znaleziono załadowanej DLL o nazwie '{body.dllName}'.");
             var serviceType = assembly.GetType(body.serviceName) ?? throw new ExceptionWithoutStack($"W załadowanej DLL o nazwie '{body.dllName}' nie znaleziono serwisu o nazwie '{body.serviceName}'.");
-            var argsTypes = body.methodArgs?.Select(ma => ma.type)?.ToArray();
+            var argsTypes = body.methodArgs?.Select(ma => ma.type)?.ToArray() ?? Type.EmptyTypes;
             var method = serviceType.GetMethod(body.methodName, argsTypes) ?? throw new ExceptionWithoutStack($"W serwisie o nazwie '{body.serviceName}' nie znaleziono metody o nazwie '{body.methodName}', która przyjmuje parametry o typach '{string.Join(", ", argsTypes?.Select(t => t.FullName).ToArray())}'.");
             var methodArgs = new List<object?>();
             var methodParameters = method.GetParameters();
@@ -235,14 +237,19 @@ namespace enova365.DalviVio.UI.Models.Api
                     methodArgs.Add(session);
                     continue;
                 }
-                var methodArg = body.methodArgs.Where(ma => ma.name == methodParameter.Name)?.FirstOrDefault();
+                var methodArg = body.methodArgs?.Where(ma => ma.name == methodParameter.Name)?.FirstOrDefault();
                 if (methodArg != null)
                 {
                     methodArgs.Add(Convert.ChangeType(methodArg.value, methodParameter.ParameterType));
                 }
+                else
+                {
+                    // A parameter with no named argument takes its default value.
+                    methodArgs.Add(Type.Missing);
+                }
             }
             string msg = "Procedura została wywołana.";
-            var result = method.Invoke(serviceType, methodArgs.ToArray());
+            var result = method.Invoke(method.IsStatic ? null : Activator.CreateInstance(serviceType), methodArgs.ToArray());
             if (result != null)
             {
                 msg = result.GetType().GetProperties().Where(p => p.Name.ToLower() == "msg" || p.Name.ToLower() == "message")?.FirstOrDefault()?.GetValue(result)?.ToString() ?? msg;

@@ -345,10 +345,11 @@ namespace enova365.DalviVio.UI.Models.Body
             }
 
             // A copy of the report is written to a new temp file with a .pdf name whatever the
-            // output format, and it is never deleted here.
+            // output format, and deleted again.
             var bytes = Convert.FromBase64String(base64);
             var path = Path.GetTempPath() + Guid.NewGuid().ToString() + ".pdf";
             File.WriteAllBytes(path, bytes);
+            File.Delete(path);
 
             // The document and print parameters are removed from the context after rendering;
             // removing a type that was never set is part of the same cleanup.
@@ -548,9 +549,7 @@ namespace enova365.DalviVio.UI.Models.Body
             }
             catch (Exception e)
             {
-                // Errors are reported with a true status, so the caller has to read the message to
-                // tell failure from success.
-                return new OperationStatus(true, "Wystąpił błąd podczas aktualizacji waluty dokumentu: " + e.Message);
+                return new OperationStatus(false, "Wystąpił błąd podczas aktualizacji waluty dokumentu: " + e.Message);
             }
         }
 
@@ -585,7 +584,7 @@ namespace enova365.DalviVio.UI.Models.Body
             }
             catch (Exception e)
             {
-                return new OperationStatus(true, "Wystąpił błąd podczas przywracenia cen na pozycjach dokumentu: " + e.Message);
+                return new OperationStatus(false, "Wystąpił błąd podczas przywracenia cen na pozycjach dokumentu: " + e.Message);
             }
         }
 
@@ -678,14 +677,14 @@ namespace enova365.DalviVio.UI.Models.Body
             isUpdate = false;
             isStorePositions = true;
 
-            // When id is given the guid is not checked; an id that matches no document falls
-            // through to creating a new one.
+            // An id that matches no document falls back to the guid, and then to creating a new
+            // one.
             if (body.id != null)
             {
                 dokument = hm.DokHandlowe[(int)body.id];
                 isUpdate = dokument != null;
             }
-            else if (!string.IsNullOrEmpty(body.guid))
+            if (dokument == null && !string.IsNullOrEmpty(body.guid))
             {
                 // A malformed or unknown guid is treated as no match.
                 try { dokument = hm.DokHandlowe[Guid.Parse(body.guid)]; }
@@ -768,7 +767,7 @@ namespace enova365.DalviVio.UI.Models.Body
             // Only plain new documents are added here; corrections and child documents were
             // created by the relation service already. The guid is applied after AddRow so that it
             // replaces the one given to the new row.
-            if (!body.id.HasValue && (string.IsNullOrEmpty(body.guid) || dokument.Guid == Guid.Empty) && !body.korekta && body.dokument_nadrzedny_id == null)
+            if (!isUpdate && (string.IsNullOrEmpty(body.guid) || dokument.Guid == Guid.Empty) && !body.korekta && body.dokument_nadrzedny_id == null)
             {
                 hm.DokHandlowe.AddRow(dokument);
                 if (!string.IsNullOrEmpty(body.guid))

@@ -544,8 +544,8 @@ namespace enova365.DalviVio.UI.Models.Tools
 		public static string GetClearInput(object input)
 		{
 			// Spaces and hyphens are removed and the text lower-cased, e.g. "AB-12 3" becomes
-			// "ab123".
-			return Regex.Replace(input.ToString(), @"[ -]", "").ToLower();
+			// "ab123"; a null value reads as empty text.
+			return Regex.Replace(input?.ToString() ?? string.Empty, @"[ -]", "").ToLower();
 		}
 
 		public static bool IsRight(IRightsSource row)
