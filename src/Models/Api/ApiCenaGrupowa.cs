@@ -44,7 +44,7 @@ namespace enova365.DalviVio.UI.Models.Api
         public static List<ApiCenaGrupowa> GetCenyGrupowe(Session session, List<ApiParameter> parameters)
         {
             TowaryModule towaryModule = TowaryModule.GetInstance(session);
-            RowCondition cond = ToolsModel.GetConditon(parameters, getCondPropertyName);
+            RowCondition cond = ToolsModel.GetCondition(parameters, getCondPropertyName);
             Key<CenaGrupowa> where = towaryModule.CenyGrupowe.WgGrupa[cond];
 
             List<CenaGrupowa> cenaGrupowaList = ToolsModel.GetWithExtraParameters(where, parameters, getCondPropertyName);

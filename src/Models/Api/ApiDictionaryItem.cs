@@ -53,7 +53,7 @@ namespace enova365.DalviVio.UI.Models.Api
         public static List<ApiDictionaryItem> GetDictionaryItems(Session session, List<ApiParameter> parameters)
         {
             BusinessModule businessModule = BusinessModule.GetInstance(session);
-            RowCondition cond = ToolsModel.GetConditon(parameters, getCondPropertyName);
+            RowCondition cond = ToolsModel.GetCondition(parameters, getCondPropertyName);
             Key<DictionaryItem> where = businessModule.Dictionary.WgParent[cond];
 
             List<DictionaryItem> dictionaryItemList = ToolsModel.GetWithExtraParameters(where, parameters, getCondPropertyName);

@@ -101,7 +101,7 @@ public class ApiFeatureValue
         var bm = BusinessModule.GetInstance(session);
         // The condition built from the parameters narrows the ByName key before the extra
         // parameters are applied.
-        var condition = GetConditon(parameters, getCondPropertyName);
+        var condition = GetCondition(parameters, getCondPropertyName);
         var key = bm.FeatureDefs.ByName[condition];
 
         var qList = GetWithExtraParameters(key, parameters, getCondPropertyName);

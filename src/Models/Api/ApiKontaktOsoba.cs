@@ -67,7 +67,7 @@ public class ApiKontaktOsoba : IApiHaveFeatures
     public static List<ApiKontaktOsoba> GetList(Session session, List<ApiParameter> parameters)
     {
         var cm = CRMModule.GetInstance(session);
-        var condition = GetConditon(parameters, getCondPropertyName);
+        var condition = GetCondition(parameters, getCondPropertyName);
         var key = cm.KontaktyOsoby.WgKontrahent[condition];
 
         // kontrahent_id, before paging

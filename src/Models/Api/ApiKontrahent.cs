@@ -145,7 +145,7 @@ public class ApiKontrahent : IApiHaveFeatures
     public static List<ApiKontrahent> GetKontrahenci(Soneta.Business.Session session, List<ApiParameter> parameters, out int count)
     {
         var cm = CRMModule.GetInstance(session);
-        var condition = ToolsModel.GetConditon(parameters, getCondPropertyName);
+        var condition = ToolsModel.GetCondition(parameters, getCondPropertyName);
         var kontrahenci = cm.Kontrahenci.WgKodu[condition]
             .OrderBy(k => k.Nazwa);
         var kontrahenciClear = ToolsModel.GetWithClearParameters(kontrahenci, parameters, getCondPropertyName);

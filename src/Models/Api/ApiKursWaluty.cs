@@ -72,7 +72,7 @@ public class ApiKursWaluty
     public static List<ApiKursWaluty> GetKursyWalut(Soneta.Business.Session session, List<ApiParameter> parameters, out int count)
     {
         var handelModule = HandelModule.GetInstance(session);
-        var condition = ToolsModel.GetConditon(parameters, getCondPropertyName);
+        var condition = ToolsModel.GetCondition(parameters, getCondPropertyName);
         var kursyWaluty = handelModule.Waluty.KursyWalut.WgTabela[condition]
             .OrderBy(kw => kw.Waluta);
         var kursyWalutyClear = ToolsModel.GetWithClearParameters(kursyWaluty, parameters, getCondPropertyName);
@@ -91,7 +91,7 @@ public class ApiKursWaluty
                 // This overwrites the caller's date parameter with a Date object, so after the
                 // retry the list holds the last date tried.
                 parDataStr.value = dataWymagana.AddDays(i);
-                condition = ToolsModel.GetConditon(parameters, getCondPropertyName);
+                condition = ToolsModel.GetCondition(parameters, getCondPropertyName);
                 kursyWaluty = handelModule.Waluty.KursyWalut.WgTabela[condition]
                     .OrderBy(kw => kw.Waluta);
                 kursyWalutyClear = ToolsModel.GetWithClearParameters(kursyWaluty, parameters, getCondPropertyName);

@@ -55,7 +55,7 @@ public class ApiOperator
     public static List<ApiOperator> GetOperators(Session session, List<ApiParameter> parameters)
     {
         var bm = BusinessModule.GetInstance(session);
-        var condition = ToolsModel.GetConditon(parameters, getCondPropertyName);
+        var condition = ToolsModel.GetCondition(parameters, getCondPropertyName);
         var operators = bm.Operators.ByName[condition];
         var operatorsClear = ToolsModel.GetWithClearParameters(operators, parameters, getCondPropertyName);
         var operatorsResult = ToolsModel.GetWithExtraParameters(operatorsClear, parameters, getCondPropertyName);

@@ -39,7 +39,7 @@ namespace enova365.DalviVio.UI.Models.Api
                 if (parameter.property == nameof(service.Magazyny))
                 {
                     MagazynyModule magazynyModule = MagazynyModule.GetInstance(session);
-                    RowCondition rowCondition = ToolsModel.GetConditon(parameters, ApiMagazyn.GetCondPropertyName);
+                    RowCondition rowCondition = ToolsModel.GetCondition(parameters, ApiMagazyn.GetCondPropertyName);
                     var magazyny = magazynyModule.Magazyny.WgSymbol[rowCondition].Where(m => ToolsModel.IsRight(m)).ToList();
                     List<ApiMagazyn> apiMagazyny = new List<ApiMagazyn>();
                     foreach (var magazyn in magazyny)
@@ -51,7 +51,7 @@ namespace enova365.DalviVio.UI.Models.Api
                 else if (parameter.property == nameof(service.DefDokHandlowych))
                 {
                     HandelModule handelModule = HandelModule.GetInstance(session);
-                    RowCondition rowCondition = ToolsModel.GetConditon(parameters, ApiDefDokHandlowego.GetCondPropertyName);
+                    RowCondition rowCondition = ToolsModel.GetCondition(parameters, ApiDefDokHandlowego.GetCondPropertyName);
                     var defDokHandlowe = handelModule.DefDokHandlowych.WgSymbolu[rowCondition];
                     List<ApiDefDokHandlowego> apiDefDokHandlowe = new List<ApiDefDokHandlowego>();
                     foreach (var defDokHandlowy in defDokHandlowe)
@@ -90,7 +90,7 @@ namespace enova365.DalviVio.UI.Models.Api
                 else if (parameter.property == nameof(service.DefinicjeCen))
                 {
                     TowaryModule towaryModule = TowaryModule.GetInstance(session);
-                    var condition = ToolsModel.GetConditon(parameters, ApiDefinicjaCeny.GetCondPropertyName);
+                    var condition = ToolsModel.GetCondition(parameters, ApiDefinicjaCeny.GetCondPropertyName);
                     var rawDefinicjeCen = towaryModule.DefinicjeCen.WgNazwy[condition];
                     List<ApiDefinicjaCeny> apiDefinicjaCeny = new List<ApiDefinicjaCeny>();
                     foreach (var rawDefinicjaCeny in rawDefinicjeCen)

@@ -131,7 +131,7 @@ namespace enova365.DalviVio.UI.Models.Api
         public static List<ApiTowar> GetTowary(Soneta.Business.Session session, List<ApiParameter> parameters, out int count)
         {
             TowaryModule towaryModule = TowaryModule.GetInstance(session);
-            var condition = ToolsModel.GetConditon(parameters, getCondPropertyName);
+            var condition = ToolsModel.GetCondition(parameters, getCondPropertyName);
             IEnumerable<Towar> towaryQuery = towaryModule.Towary.WgKodu[condition].OrderBy(t => t.Nazwa);
             towaryQuery = ToolsModel.GetWithClearParameters(towaryQuery, parameters, getCondPropertyName);
 

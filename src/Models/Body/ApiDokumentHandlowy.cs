@@ -244,7 +244,7 @@ namespace enova365.DalviVio.UI.Models.Body
         public static List<ApiDokumentHandlowy> GetDokHandlowe(Soneta.Business.Session session, List<ApiParameter> parameters, out int count)
         {
             var hm = HandelModule.GetInstance(session);
-            var cond = ToolsModel.GetConditon(parameters, getCondPropertyName);
+            var cond = ToolsModel.GetCondition(parameters, getCondPropertyName);
             bool validCustomConditions = addCustomConditions(session, parameters, ref cond);
             if (!validCustomConditions)
             {

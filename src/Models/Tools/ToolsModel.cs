@@ -95,7 +95,7 @@ namespace enova365.DalviVio.UI.Models.Tools
 			var date = $"{year}{month}{day}";
 
 			//adding date & time
-			var prefixText = "" + DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ";
+			var prefixText = "" + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==> ";
 
 			var maxNumOfTry = 3;
 			var timeout = 500; //in ms
@@ -128,17 +128,17 @@ namespace enova365.DalviVio.UI.Models.Tools
 
 		public static string ClearNip(string nip)
 		{
-			return nip?.Replace("-", "").Replace(" ", ""); ;
+			return nip?.Replace("-", "").Replace(" ", "");
 		}
 
 		public static Date ParseStringToDate(string text)
 		{
-			if (!DateTime.TryParse(text, out var partsedDateTime))
+			if (!DateTime.TryParse(text, out var parsedDateTime))
 			{
 				return Date.Empty;
 			}
 
-			return new Date(partsedDateTime);
+			return new Date(parsedDateTime);
 		}
 
 		public static Time ParseIntToTime(int? minutes)
@@ -239,26 +239,26 @@ namespace enova365.DalviVio.UI.Models.Tools
 		/// </summary>
 		public static int ParseStringToInt(string text)
 		{
-			var result = int.TryParse(text, out int partsedInt);
+			int.TryParse(text, out int parsedInt);
 
-			return partsedInt;
+			return parsedInt;
 		}
 
 		public static long ParseStringToLong(string text)
 		{
-			var result = long.TryParse(text, out long partsedLong);
+			long.TryParse(text, out long parsedLong);
 
-			return partsedLong;
+			return parsedLong;
 		}
 
 		public static double ParseStringToDouble(string text)
 		{
-			var result = double.TryParse(text, out double partsedDouble);
+			double.TryParse(text, out double parsedDouble);
 
-			return partsedDouble;
+			return parsedDouble;
 		}
 
-		public static RowCondition GetConditon(List<ApiParameter> parameters, GetPropertyNameDelegate getPropertyNameCallback)
+		public static RowCondition GetCondition(List<ApiParameter> parameters, GetPropertyNameDelegate getPropertyNameCallback)
 		{
 			// Empty conditions on both sides mean no parameters give an unfiltered query.
 			RowCondition orCond = RowCondition.Empty;
@@ -287,9 +287,7 @@ namespace enova365.DalviVio.UI.Models.Tools
 			}
 
 			// The result is (any OR parameter) AND (every AND parameter).
-			RowCondition cond = orCond & andCond;
-
-			return cond;
+			return orCond & andCond;
 		}
 
 		private static RowCondition getParameterCond(ApiParameter parameter, GetPropertyNameDelegate getPropertyNameCallback)
@@ -493,9 +491,7 @@ namespace enova365.DalviVio.UI.Models.Tools
 
 		public static string GetDllVersion()
 		{
-			var version = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
-
-			return version;
+			return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
 		}
 
 		public static object GetNestedPropertyValue(object obj, string propertyPath)
