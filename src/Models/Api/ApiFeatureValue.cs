@@ -131,11 +131,11 @@ public class ApiFeatureValue
         {
             apiFeatureValuesList = [];
 
-            var p1 = parameters?.Where(p => p.property == "with_features").FirstOrDefault();
-            var p2 = parameters?.Where(p => p.property == "with_featuresNotNull").FirstOrDefault();
+            var withFeatures = parameters?.Where(p => p.property == "with_features").FirstOrDefault();
+            var withFeaturesNotNull = parameters?.Where(p => p.property == "with_featuresNotNull").FirstOrDefault();
             // When both parameters are given, "with_features" supplies the name filter, but the
             // presence of "with_featuresNotNull" still drops unset values.
-            var p = p1 ?? p2;
+            var p = withFeatures ?? withFeaturesNotNull;
 
             var featureDefinitions = row.Features.Definitions.Cast<FeatureDefinition>();
 
@@ -152,7 +152,7 @@ public class ApiFeatureValue
             {
                 var apiFeatureValue = new ApiFeatureValue(featureDefinition, row);
 
-                if (p2 == null || checkIsValueSet(apiFeatureValue)) apiFeatureValuesList.Add(apiFeatureValue);
+                if (withFeaturesNotNull == null || checkIsValueSet(apiFeatureValue)) apiFeatureValuesList.Add(apiFeatureValue);
             }
         }
 
@@ -272,11 +272,11 @@ public class ApiFeatureValue
         {
             long id = 0;
 
-            var hasFeatureValue = row.Features[bodyFeatureValue.name];
+            var storedValue = row.Features[bodyFeatureValue.name];
             // A null value clears an existing reference; when nothing is stored and null is sent,
             // nothing is written.
-            if (hasFeatureValue == null && bodyFeatureValue.value == null) return;
-            else if (hasFeatureValue != null && bodyFeatureValue.value == null) value = null;
+            if (storedValue == null && bodyFeatureValue.value == null) return;
+            else if (storedValue != null && bodyFeatureValue.value == null) value = null;
             else
             {
                 // The reference id may come as an object with an "id" field, a string or a number.

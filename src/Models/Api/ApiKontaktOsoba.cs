@@ -142,8 +142,8 @@ public class ApiKontaktOsoba : IApiHaveFeatures
         validateBodyInsertUpdate(body);
 
         int rowsCount = body.Count;
-        int sumOk = 0;
         int sumOkInsert = 0;
+        int sumOkUpdate = 0;
         int sumErr = 0;
         string sumMessage = string.Empty;
         List<int> ids = [];
@@ -208,8 +208,8 @@ public class ApiKontaktOsoba : IApiHaveFeatures
                     // stays aligned with the body order.
                     ids.Add(isUpdate ? 0 : eK.ID);
                 }
-                sumOk = isUpdate ? sumOk : sumOk + 1;
-                sumOkInsert = isUpdate ? sumOkInsert + 1 : sumOkInsert;
+                sumOkInsert = isUpdate ? sumOkInsert : sumOkInsert + 1;
+                sumOkUpdate = isUpdate ? sumOkUpdate + 1 : sumOkUpdate;
             }
             catch (Exception ex)
             {
@@ -220,7 +220,7 @@ public class ApiKontaktOsoba : IApiHaveFeatures
 
         // The status is always reported as successful; per-item errors are only listed in the
         // message text.
-        var result = new OperationStatus(true, $"Zakończono dodawanie/aktualizację osób kontaktowych. Razem/Dodano/Zaktualizowano/Błędy: {rowsCount}/{sumOk}/{sumOkInsert}/{sumErr}.{sumMessage}", ids);
+        var result = new OperationStatus(true, $"Zakończono dodawanie/aktualizację osób kontaktowych. Razem/Dodano/Zaktualizowano/Błędy: {rowsCount}/{sumOkInsert}/{sumOkUpdate}/{sumErr}.{sumMessage}", ids);
 
         return result;
     }

@@ -77,14 +77,14 @@ public class ApiKontrahent : IApiHaveFeatures
         var kontrahent = new Kontrahent();
         cm.Kontrahenci.AddRow(kontrahent);
         kontrahent.NIP = nip;
-        var context1 = Context.Empty.Clone(logSession);
-        var gusParams = new GusParams(context1);
+        var context = Context.Empty.Clone(logSession);
+        var gusParams = new GusParams(context);
         gusParams.Nip = nip;
-        context1.Set(gusParams);
+        context.Set(gusParams);
         // The register worker takes the customer from the context as its generic parameter, so it
         // must be set before CreateObject.
-        context1.Set(kontrahent); // generyczny parametr dla workera jest kontrahent
-        var gus = (DaneZGusBirWorker)context1.CreateObject(null, typeof(DaneZGusBirWorker), null);
+        context.Set(kontrahent); // generyczny parametr dla workera jest kontrahent
+        var gus = (DaneZGusBirWorker)context.CreateObject(null, typeof(DaneZGusBirWorker), null);
         gus.DaneZGus();
 
         // An empty name means the tax number was not found; the result then has all fields null.
@@ -252,12 +252,12 @@ public class ApiKontrahent : IApiHaveFeatures
         if (!string.IsNullOrEmpty(nipCleared) && string.IsNullOrEmpty(body.nazwa) && body.adres == null)
         {
             // nie podano nazwy i adresu więc wykorzystajemy dane z GUS-BIR
-            var context1 = Context.Empty.Clone(cm.Session);
-            var gusParams = new GusParams(context1);
+            var context = Context.Empty.Clone(cm.Session);
+            var gusParams = new GusParams(context);
             gusParams.Nip = kontrahent.NIP;
-            context1.Set(gusParams);
-            context1.Set(kontrahent); // generyczny parametr dla workera jest kontrahent
-            var gus = (DaneZGusBirWorker)context1.CreateObject(null, typeof(DaneZGusBirWorker), null);
+            context.Set(gusParams);
+            context.Set(kontrahent); // generyczny parametr dla workera jest kontrahent
+            var gus = (DaneZGusBirWorker)context.CreateObject(null, typeof(DaneZGusBirWorker), null);
             gus.DaneZGus();
             if (string.IsNullOrEmpty(gus.GUSobj.Nazwa))
                 throw new ExceptionWithoutStack($"Nie znaleziono kontrahenta o NIPie '{nipCleared}' w bazie GUS-BIR.");

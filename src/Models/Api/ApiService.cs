@@ -68,9 +68,9 @@ namespace enova365.DalviVio.UI.Models.Api
                 else if (parameter.property == nameof(service.KrajeTbl))
                 {
                     CoreModule coreModule = CoreModule.GetInstance(session);
-                    var kodKrajuKay = coreModule.KrajeTbl.WgKodu2;
+                    var kodKrajuKey = coreModule.KrajeTbl.WgKodu2;
                     List<ApiKrajTbl> apiKrajeTbl = new List<ApiKrajTbl>();
-                    foreach (var krajTbl in kodKrajuKay)
+                    foreach (var krajTbl in kodKrajuKey)
                     {
                         apiKrajeTbl.Add(new ApiKrajTbl(krajTbl, parameters));
                     }

@@ -139,9 +139,9 @@ namespace enova365.DalviVio.UI.Models.Api
             towaryQuery = getMemoryFilters(towaryQuery, parameters);
 
             count = towaryQuery.Count();
-            var towar = ToolsModel.GetWithExtraParameters(towaryQuery, parameters, getCondPropertyName);
+            var towary = ToolsModel.GetWithExtraParameters(towaryQuery, parameters, getCondPropertyName);
             List<ApiTowar> towaryReturn = new List<ApiTowar>();
-            foreach (Towar t in towar)
+            foreach (Towar t in towary)
                 towaryReturn.Add(new ApiTowar(t, parameters));
             // The page is sorted by name again after conversion, so the output order does not
             // depend on the paging step.

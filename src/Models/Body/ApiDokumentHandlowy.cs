@@ -317,10 +317,10 @@ namespace enova365.DalviVio.UI.Models.Body
             else if (body.templateType == 1)
             {
                 // custom template
-                var cultureCodeTrimed = body.cultureInfo?.Trim('\'', '"').Replace("null", "").Trim();
-                if (!string.IsNullOrEmpty(cultureCodeTrimed))
+                var cultureCodeTrimmed = body.cultureInfo?.Trim('\'', '"').Replace("null", "").Trim();
+                if (!string.IsNullOrEmpty(cultureCodeTrimmed))
                 {
-                    var myReportCulture = CultureInfo.GetCultureInfo(cultureCodeTrimed);
+                    var myReportCulture = CultureInfo.GetCultureInfo(cultureCodeTrimmed);
                     result.CultureInfo = myReportCulture;
                 }
                 result.DataType = typeof(DokumentHandlowy);
