@@ -55,13 +55,11 @@ namespace enova365.DalviVio.UI.Models.Api
                 apiCenaGrupowaList.Add(new ApiCenaGrupowa(cenaGrupowa, parameters));
             }
 
-            var result = apiCenaGrupowaList
+            return apiCenaGrupowaList
               .OrderBy(cg => cg.grupa)
               .ThenBy(cg => cg.grupa_towarowa)
               .ThenBy(cg => cg.rabat)
                .ToList();
-
-            return result;
         }
     }
 }

@@ -64,10 +64,8 @@ namespace enova365.DalviVio.UI.Models.Api
                 apiDictionaryItemList.Add(new ApiDictionaryItem(dictionaryItem, parameters));
             }
 
-            var result = apiDictionaryItemList
+            return apiDictionaryItemList
                .OrderBy(di => di.path).ToList();
-
-            return result;
         }
     }
 }

@@ -112,9 +112,7 @@ public class ApiFeatureValue
             apiFeatureDefinitions.Add(new ApiFeatureValue(featureDefinition, null));
 
         // Results are sorted by feature name so callers get a stable order.
-        var result = apiFeatureDefinitions.OrderBy(fd => fd.name).ToList();
-
-        return result;
+        return apiFeatureDefinitions.OrderBy(fd => fd.name).ToList();
     }
 
     #region table row features
@@ -156,8 +154,7 @@ public class ApiFeatureValue
             }
         }
 
-        var apiFeatureValues = apiFeatureValuesList?.ToArray();
-        return apiFeatureValues;
+        return apiFeatureValuesList?.ToArray();
     }
 
     /// <summary>

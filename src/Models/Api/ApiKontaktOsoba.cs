@@ -83,9 +83,7 @@ public class ApiKontaktOsoba : IApiHaveFeatures
         }
 
         // Sorted by surname, then first name.
-        var result = apiKontaktyOsoby.OrderBy(i => i.nazwisko).ThenBy(i => i.imie).ToList();
-
-        return result;
+        return apiKontaktyOsoby.OrderBy(i => i.nazwisko).ThenBy(i => i.imie).ToList();
     }
 
     public static ApiKontaktOsoba Get(Session session, int id)
@@ -94,9 +92,7 @@ public class ApiKontaktOsoba : IApiHaveFeatures
         var qItem = cm.KontaktyOsoby[id];
         // A single-item read always includes all feature values.
         var parameters = new List<ApiParameter>() { new ApiParameter() { property = "with_features" } };
-        var result = new ApiKontaktOsoba(qItem, parameters);
-
-        return result;
+        return new ApiKontaktOsoba(qItem, parameters);
     }
 
     /// <summary>
@@ -220,9 +216,7 @@ public class ApiKontaktOsoba : IApiHaveFeatures
 
         // The status is always reported as successful; per-item errors are only listed in the
         // message text.
-        var result = new OperationStatus(true, $"Zakończono dodawanie/aktualizację osób kontaktowych. Razem/Dodano/Zaktualizowano/Błędy: {rowsCount}/{sumOkInsert}/{sumOkUpdate}/{sumErr}.{sumMessage}", ids);
-
-        return result;
+        return new OperationStatus(true, $"Zakończono dodawanie/aktualizację osób kontaktowych. Razem/Dodano/Zaktualizowano/Błędy: {rowsCount}/{sumOkInsert}/{sumOkUpdate}/{sumErr}.{sumMessage}", ids);
     }
 
     public static OperationStatus Delete(Session session, int[] ids)
@@ -274,8 +268,6 @@ public class ApiKontaktOsoba : IApiHaveFeatures
             }
         }
 
-        var result = new OperationStatus(true, $"Zakończono usuwanie osób kontaktowych. Razem/Usunięto/Błędy: {rowsCount}/{sumOk}/{sumErr}.{sumMessage}", null);
-
-        return result;
+        return new OperationStatus(true, $"Zakończono usuwanie osób kontaktowych. Razem/Usunięto/Błędy: {rowsCount}/{sumOk}/{sumErr}.{sumMessage}", null);
     }
 }

@@ -179,9 +179,7 @@ public class ApiKontrahent : IApiHaveFeatures
             }
         }
         // Sorted again because register results and database rows both go into the same list.
-        var resultFinal = result.OrderBy(k => k.nazwa).ToList();
-
-        return resultFinal;
+        return result.OrderBy(k => k.nazwa).ToList();
     }
 
     /// <summary>
@@ -365,9 +363,8 @@ public class ApiKontrahent : IApiHaveFeatures
                 countError++;
             }
         }
-        var result = new OperationStatus(true, msg: $"Zakończono dodawanie/aktualizację kontrahentów. Razem/Dodano/Zaktualizowano/Błędy: {countAll}/{countInsert}/{countUpdate}/{countError}." + msg,
+        return new OperationStatus(true, msg: $"Zakończono dodawanie/aktualizację kontrahentów. Razem/Dodano/Zaktualizowano/Błędy: {countAll}/{countInsert}/{countUpdate}/{countError}." + msg,
             insertedIds: ids);
-        return result;
     }
 
 

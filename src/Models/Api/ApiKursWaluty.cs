@@ -109,7 +109,6 @@ public class ApiKursWaluty
             result.Add(new ApiKursWaluty(kursWaluty, parameters));
         }
 
-        var resultFinal = result.OrderBy(kw => kw.waluta_symbol).ThenBy(kw => kw.data).ToList();
-        return resultFinal;
+        return result.OrderBy(kw => kw.waluta_symbol).ThenBy(kw => kw.data).ToList();
     }
 }

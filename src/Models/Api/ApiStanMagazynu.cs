@@ -43,8 +43,7 @@ namespace enova365.DalviVio.UI.Models.Api
             {
                 apiStanyMagazynu.Add(new ApiStanMagazynu(magazyn, towar));
             }
-            var apiMagazyny = apiStanyMagazynu.OrderBy(m => m.magazyn_nazwa).ToArray();
-            return apiMagazyny;
+            return apiStanyMagazynu.OrderBy(m => m.magazyn_nazwa).ToArray();
         }
     }
 }

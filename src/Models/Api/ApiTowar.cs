@@ -111,7 +111,7 @@ namespace enova365.DalviVio.UI.Models.Api
                 .FirstOrDefault();
             if (parameterStan != null && parameterStan.value is string)
             {
-                double parameterStanMinValue = enova365.DalviVio.UI.Models.Tools.ToolsModel.ParseStringToDouble((parameterStan.value as string));
+                double parameterStanMinValue = ToolsModel.ParseStringToDouble(parameterStan.value as string);
                 towaryQuery = towaryQuery.Where(t =>
                 {
                     // Only the first stock entry of each row is compared. Rows without any stock
@@ -145,8 +145,7 @@ namespace enova365.DalviVio.UI.Models.Api
                 towaryReturn.Add(new ApiTowar(t, parameters));
             // The page is sorted by name again after conversion, so the output order does not
             // depend on the paging step.
-            List<ApiTowar> result = towaryReturn.OrderBy(t => t.nazwa).ToList();
-            return result;
+            return towaryReturn.OrderBy(t => t.nazwa).ToList();
         }
         public static ApiTowar GetTowar(Soneta.Business.Session session, int id)
         {
@@ -154,8 +153,7 @@ namespace enova365.DalviVio.UI.Models.Api
             Towar towar = towaryModule.Towary[id];
             // A lookup by ID always includes feature values.
             List<ApiParameter> parameters = new List<ApiParameter>() { new ApiParameter() { property = "with_features" } };
-            ApiTowar ret = new ApiTowar(towar, parameters);
-            return ret;
+            return new ApiTowar(towar, parameters);
         }
         /// <summary>
         /// Resolves the goods row referenced in a request body. A null body, a missing id or an

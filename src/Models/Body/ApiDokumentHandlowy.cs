@@ -454,7 +454,7 @@ namespace enova365.DalviVio.UI.Models.Body
                                 setDokumentDaneKontrahentaOdbiorcy(b, b.dane_odbiorcy ?? b.dane_kontrahenta, dokument, dokument.DaneOdbiorcy);
                                 // Lone LF line breaks become CRLF while existing CRLF pairs are
                                 // kept, e.g. "a\nb\r\nc" becomes "a\r\nb\r\nc".
-                                dokument.Opis = Regex.Replace(b.opis ?? "", @"(?<!\r)\n", "\r\n")?? "";
+                                dokument.Opis = Regex.Replace(b.opis ?? "", @"(?<!\r)\n", "\r\n");
                                 // The note stores line breaks as <BR>; the same conversion is used
                                 // on the approved-document branch.
                                 dokument.Note = b.note?.Replace("\n", "<BR>");
@@ -836,7 +836,7 @@ namespace enova365.DalviVio.UI.Models.Body
             var cm = CRMModule.GetInstance(session);
             if (bodyKontrahent == null)
             {
-                return getOdbiorca ? (Soneta.CRM.Kontrahent)null : cm.Kontrahenci.Incydentalny;
+                return getOdbiorca ? null : cm.Kontrahenci.Incydentalny;
             }
             else
             {

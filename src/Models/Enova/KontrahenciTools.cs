@@ -11,9 +11,7 @@ namespace enova365.DalviVio.UI.Models.Enova
             if (!string.IsNullOrEmpty(country_code) && country_code.Trim() != "PL")
             {
                 var coreModule = CoreModule.GetInstance(session);
-                var krajUE = coreModule.KrajeTbl.WgKodu2[country_code.Trim()];
-
-                return krajUE;
+                return coreModule.KrajeTbl.WgKodu2[country_code.Trim()];
             }
 
             return null;
