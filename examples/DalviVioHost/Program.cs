@@ -1,6 +1,7 @@
-// The start: does the host's part and no more. It logs into a stand-in database as Administrator,
-// finds the IDalviVio method whose [DynamicApiMethod] name is METHOD, reads JSON as its argument,
-// creates the service the add-on registers and calls it, printing the result as JSON or the error.
+// A small host to try the add-on from the command line. It logs into a stand-in database as
+// Administrator, finds the IDalviVio method whose [DynamicApiMethod] name is METHOD, reads JSON as
+// its argument, creates the service the add-on registers and calls it, printing the result as JSON
+// or the error.
 // Usage: dotnet run --project examples/DalviVioHost -- METHOD [JSON]
 using System;
 using System.Linq;
